@@ -6,7 +6,8 @@ namespace GarriRix
 {
     /// <summary>
     /// Two-level menu model: a category list and a submenu of inputs for each category. A choice is
-    /// turned into the crossbar source index held in XBarIndex.
+    /// turned into the crossbar source index held in XBarIndex, and the card's output pin 0 is
+    /// routed to it.
     /// </summary>
     public class NEWUI_XBarInfo:ModelItem
     {
@@ -53,6 +54,7 @@ namespace GarriRix
             set
             {
                 xbarIndex = value;
+                Root.averGraphAPI.setRoutePin(0, xbarIndex, true);
                 FirePropertyChanged("XBarIndex");
             }
         }
