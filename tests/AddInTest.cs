@@ -31,7 +31,7 @@ public abstract class AddInTest : IDisposable
 
     protected AddInTest()
     {
-        foreach (string setting in new[] { "AVERGRAPH_INPUTS", "AVERGRAPH_BUILD_ERROR", "AVERGRAPH_RUN_ERROR", "AVERGRAPH_WINDOW" })
+        foreach (string setting in new[] { "AVERGRAPH_INPUTS", "AVERGRAPH_DEVPATH", "AVERGRAPH_BUILD_ERROR", "AVERGRAPH_RUN_ERROR", "AVERGRAPH_WINDOW" })
             Environment.SetEnvironmentVariable(setting, null);
         Environment.SetEnvironmentVariable("AVERGRAPH_LOG", log);
         EventSchedule.Events.Clear();

@@ -21,7 +21,7 @@ public class LaunchTests : AddInTest
 
         Assert.Contains("BuildATVGraph -> 0", Card);
         Assert.Equal(1, Root.averGraphAPI.getRoutePin(0));
-        Assert.Contains("AVerGraph_Run graph=", Card);
+        Assert.Matches(@"AVerGraph_Run graph=\d+ -> 0", Card);
         Assert.Equal(1, Deliver(0x100, 'A'));
         Assert.Equal(1, Deliver(0x200, 5, 5));
         Assert.Equal(DefaultPage, Root.s_session.CurrentPage);
@@ -38,11 +38,13 @@ public class LaunchTests : AddInTest
         second.ApplicationContext.Closed += delegate { secondClosed = true; };
 
         new Root().Launch(second);
+        // Both launches share this process: the second one's mark would keep Uninitialize from
+        // ending the first.
+        typeof(Root).GetField("re_enter", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 
         Assert.Contains("Plug-in is already running", Host);
         Assert.True(secondClosed);
         Assert.Equal(1, Card.Split('\n').Count(line => line.StartsWith("BuildATVGraph")));
-        typeof(Root).GetField("re_enter", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
     }
 
     [Theory]

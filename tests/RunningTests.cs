@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using GarriRix;
 using Microsoft.MediaCenter.TV.Scheduling;
@@ -16,7 +17,7 @@ public class RunningTests : AddInTest
         Launch();
 
         Deliver(WM_KEYUP, (int)Keys.Escape);
-        Assert.Contains("AVerSetFullScreen on=0", Card);
+        Assert.Matches("AVerSetFullScreen graph=\\d+ on=0", Card);
         Assert.Equal(0, closes);
 
         Deliver(WM_KEYUP, (int)Keys.Back);
@@ -26,6 +27,28 @@ public class RunningTests : AddInTest
         root.Uninitialize();
         Assert.Contains("AVerGraph_Stop", Card);
         Assert.Contains("RestoreWMCPosition", Card);
+    }
+
+    [Theory]
+    [InlineData(@"pci\ven_1a0a&dev_6200&subsys_0", true)]
+    [InlineData(@"USB\VID_07CA&PID_0830\0", false)]
+    public void TwoCardsAreStoppedAndDestroyedAtTheClose(string devicePath, bool routedBack)
+    {
+        Environment.SetEnvironmentVariable("AVERGRAPH_DEVPATH", devicePath);
+        try
+        {
+            Launch();
+
+            Root.exitPlugIn();
+
+            Assert.Contains("AVerGraph_Stop graph=", Card);
+            Assert.Contains("Destroy graph=", Card);
+            Assert.Equal(routedBack, Regex.IsMatch(Card, @"SetRoutePin graph=\d+ output=0 input=0"));
+        }
+        finally
+        {
+            AVerGraphAPI.bNeedDestroyBeforeExit = AVerGraphAPI.bNeedStopWhileExit = false;
+        }
     }
 
     [Fact]

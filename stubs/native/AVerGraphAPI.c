@@ -58,6 +58,11 @@ static void log_call(const char *format, ...)
         fclose(out);
 }
 
+static int id(graph *g)
+{
+    return g ? g->id : 0;
+}
+
 int BuildATVGraph(graph **out)
 {
     int error = atoi(setting("AVERGRAPH_BUILD_ERROR", "0"));
@@ -89,7 +94,7 @@ int BuildATVGraph(graph **out)
 int AVerGraph_Run(graph *g)
 {
     int error = atoi(setting("AVERGRAPH_RUN_ERROR", "0"));
-    log_call("AVerGraph_Run graph=%d -> %d", g ? g->id : 0, error);
+    log_call("AVerGraph_Run graph=%d -> %d", id(g), error);
     if (!g)
         return E_POINTER;
     if (!error)
@@ -99,7 +104,7 @@ int AVerGraph_Run(graph *g)
 
 int AVerGraph_Stop(graph *g)
 {
-    log_call("AVerGraph_Stop graph=%d", g ? g->id : 0);
+    log_call("AVerGraph_Stop graph=%d", id(g));
     if (!g)
         return E_POINTER;
     g->running = 0;
@@ -108,7 +113,7 @@ int AVerGraph_Stop(graph *g)
 
 int SetRoutePin(graph *g, int output, int input, int related)
 {
-    log_call("SetRoutePin graph=%d output=%d input=%d related=%d", g ? g->id : 0, output, input, related);
+    log_call("SetRoutePin graph=%d output=%d input=%d related=%d", id(g), output, input, related);
     if (!g)
         return E_POINTER;
     if (output < 0 || output >= OUTPUT_PINS || input < 0 || input >= g->count)
@@ -119,6 +124,7 @@ int SetRoutePin(graph *g, int output, int input, int related)
 
 int GetRoutePin(graph *g, int64_t output, int64_t *input)
 {
+    log_call("GetRoutePin graph=%d output=%lld", id(g), (long long)output);
     if (!g)
         return E_POINTER;
     if (output < 0 || output >= OUTPUT_PINS)
@@ -129,7 +135,7 @@ int GetRoutePin(graph *g, int64_t output, int64_t *input)
 
 int SetMute(graph *g, int mute)
 {
-    log_call("SetMute graph=%d mute=%d", g ? g->id : 0, mute);
+    log_call("SetMute graph=%d mute=%d", id(g), mute);
     if (!g)
         return E_POINTER;
     g->muted = mute;
@@ -138,7 +144,7 @@ int SetMute(graph *g, int mute)
 
 int SetVideoWindow(graph *g, void *hwnd, int64_t left, int64_t top, int64_t w, int64_t h)
 {
-    log_call("SetVideoWindow graph=%d window=%p %lld,%lld %lldx%lld", g ? g->id : 0, hwnd,
+    log_call("SetVideoWindow graph=%d window=%p %lld,%lld %lldx%lld", id(g), hwnd,
              (long long)left, (long long)top, (long long)w, (long long)h);
     if (!g)
         return E_POINTER;
@@ -152,7 +158,7 @@ int SetVideoWindow(graph *g, void *hwnd, int64_t left, int64_t top, int64_t w, i
 
 int Destroy(graph *g)
 {
-    log_call("Destroy graph=%d", g ? g->id : 0);
+    log_call("Destroy graph=%d", id(g));
     if (!g)
         return E_POINTER;
     free(g);
@@ -161,6 +167,7 @@ int Destroy(graph *g)
 
 int GetVideoSourceCount(graph *g, int *count)
 {
+    log_call("GetVideoSourceCount graph=%d", id(g));
     if (!g)
         return E_POINTER;
     *count = g->count;
@@ -169,6 +176,7 @@ int GetVideoSourceCount(graph *g, int *count)
 
 int GetVideoSourceName(graph *g, int index, uint16_t **name, int64_t *type)
 {
+    log_call("GetVideoSourceName graph=%d index=%d", id(g), index);
     if (!g)
         return E_POINTER;
     if (index < 0 || index >= g->count)
@@ -180,7 +188,7 @@ int GetVideoSourceName(graph *g, int index, uint16_t **name, int64_t *type)
 
 int SetViewPart(graph *g, int large)
 {
-    log_call("SetViewPart graph=%d large=%d", g ? g->id : 0, large);
+    log_call("SetViewPart graph=%d large=%d", id(g), large);
     if (!g)
         return E_POINTER;
     g->large = large;
@@ -189,6 +197,7 @@ int SetViewPart(graph *g, int large)
 
 int GetWindowSize(int *w, int *h)
 {
+    log_call("GetWindowSize");
     if (sscanf(setting("AVERGRAPH_WINDOW", "1920x1080"), "%dx%d", w, h) != 2)
         return E_INVALIDARG;
     return 0;
@@ -196,12 +205,14 @@ int GetWindowSize(int *w, int *h)
 
 int AVerGetFriendlyName(graph *g, uint16_t **name)
 {
+    log_call("AVerGetFriendlyName graph=%d", id(g));
     *name = FRIENDLY_NAME();
     return 0;
 }
 
 int AVerGetDevPath(graph *g, uint16_t **path)
 {
+    log_call("AVerGetDevPath graph=%d", id(g));
     *path = utf16(setting("AVERGRAPH_DEVPATH", "stub#capture-card#0"));
     return 0;
 }
@@ -209,14 +220,14 @@ int AVerGetDevPath(graph *g, uint16_t **path)
 /* The calls below act on the media center window, so they need no graph. */
 int RestoreWMCPosition(graph *g)
 {
-    log_call("RestoreWMCPosition");
+    log_call("RestoreWMCPosition graph=%d", id(g));
     full_screen = 0;
     return 0;
 }
 
 int AVerSetResolution(graph *g, int w, int h)
 {
-    log_call("AVerSetResolution %dx%d", w, h);
+    log_call("AVerSetResolution graph=%d %dx%d", id(g), w, h);
     width = w;
     height = h;
     return 0;
@@ -224,20 +235,21 @@ int AVerSetResolution(graph *g, int w, int h)
 
 int AVerSetFullScreen(graph *g, int on)
 {
-    log_call("AVerSetFullScreen on=%d", on);
+    log_call("AVerSetFullScreen graph=%d on=%d", id(g), on);
     full_screen = on;
     return 0;
 }
 
 int SetKeyboardHookCallback(hook_proc proc)
 {
+    log_call("SetKeyboardHookCallback");
     keyboard_proc = proc;
     return 0;
 }
 
 int InstallKeyboardHook(int thread)
 {
-    log_call("InstallKeyboardHook");
+    log_call("InstallKeyboardHook thread=%d", thread);
     keyboard_armed = 1;
     return 0;
 }
@@ -250,19 +262,21 @@ void UninstallKeyboardHook(void)
 
 int ReadKeyboard(uintptr_t wparam, keyboard_data *data, int *key)
 {
+    log_call("ReadKeyboard 0x%lx -> %u", (unsigned long)wparam, data->vkCode);
     *key = (int)data->vkCode;
     return 1;
 }
 
 int SetMouseHookCallback(hook_proc proc)
 {
+    log_call("SetMouseHookCallback");
     mouse_proc = proc;
     return 0;
 }
 
 int InstallMouseHook(int thread)
 {
-    log_call("InstallMouseHook");
+    log_call("InstallMouseHook thread=%d", thread);
     mouse_armed = 1;
     return 0;
 }
@@ -275,6 +289,7 @@ void UninstallMouseHook(void)
 
 int GetMousePosition(uintptr_t wparam, mouse_data *data, int *x, int *y)
 {
+    log_call("GetMousePosition 0x%lx -> %d,%d", (unsigned long)wparam, data->x, data->y);
     *x = data->x;
     *y = data->y;
     return 1;
