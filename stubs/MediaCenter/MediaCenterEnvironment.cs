@@ -28,8 +28,7 @@ namespace Microsoft.MediaCenter
 
     public enum PlayState
     {
-        Undefined,
-        Playing
+        Undefined
     }
 
     public class MediaTransport
