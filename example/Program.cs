@@ -22,17 +22,19 @@ namespace HostExample
         [DllImport("libAVerGraphAPI.so")]
         private static extern int DeliverHookMessage(uint message, int a, int b);
 
-        // Usage: HostExample [--answer Yes|No] [--recording MINUTES]...
+        // Usage: HostExample [--answer Yes|No] [--recording MINUTES]... [--playing]
         [STAThread]
         static void Main(string[] args)
         {
             AddInHost host = new AddInHost();
-            for (int i = 0; i + 1 < args.Length; i += 2)
+            for (int i = 0; i < args.Length; i++)
             {
-                if (args[i] == "--answer")
-                    host.MediaCenterEnvironment.DialogAnswer = (DialogResult)Enum.Parse(typeof(DialogResult), args[i + 1], true);
-                else if (args[i] == "--recording")
-                    EventSchedule.Events.Add(new ScheduleEvent(DateTime.Now.AddMinutes(double.Parse(args[i + 1])), ScheduleEventStates.Active));
+                if (args[i] == "--playing")
+                    host.MediaCenterEnvironment.MediaExperience = new MediaExperience { Transport = new MediaTransport { PlayState = PlayState.Playing, PlayRate = 1f } };
+                else if (args[i] == "--answer" && i + 1 < args.Length)
+                    host.MediaCenterEnvironment.DialogAnswer = (DialogResult)Enum.Parse(typeof(DialogResult), args[++i], true);
+                else if (args[i] == "--recording" && i + 1 < args.Length)
+                    EventSchedule.Events.Add(new ScheduleEvent(DateTime.Now.AddMinutes(double.Parse(args[++i])), ScheduleEventStates.Active));
             }
 
             Root root = new Root();

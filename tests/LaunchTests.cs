@@ -30,6 +30,20 @@ public class LaunchTests : AddInTest
     }
 
     [Fact]
+    public void LaunchWhileTVPlaysStopsThePlaybackAndGoesOn()
+    {
+        MediaTransport transport = new MediaTransport { PlayState = PlayState.Playing, PlayRate = 1f };
+        host.MediaCenterEnvironment.MediaExperience = new MediaExperience { Transport = transport };
+
+        Launch();
+
+        Assert.Equal(0f, transport.PlayRate);
+        Assert.Contains("Host: play rate 0", Host);
+        Assert.Contains("BuildATVGraph -> 0", Card);
+        Assert.Equal(DefaultPage, Root.s_session.CurrentPage);
+    }
+
+    [Fact]
     public void ASecondLaunchWhileRunningWarnsAndEnds()
     {
         Launch();

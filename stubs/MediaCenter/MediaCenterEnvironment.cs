@@ -1,5 +1,6 @@
 // Stand-in for the Windows Media Center host: its environment (dialogs, playback). Dialogs are
-// written on standard output and answered with the answer the host was given.
+// written on standard output and answered with the answer the host was given; play rates are
+// written there too.
 using System;
 using Microsoft.MediaCenter.UI;
 
@@ -28,14 +29,28 @@ namespace Microsoft.MediaCenter
 
     public enum PlayState
     {
-        Undefined
+        Undefined,
+        Playing
     }
 
+    /// <summary>
+    /// The host sets the state; each play rate given is written on standard output.
+    /// </summary>
     public class MediaTransport
     {
+        private float playRate;
+
         public PlayState PlayState { get; set; }
 
-        public float PlayRate { get; set; }
+        public float PlayRate
+        {
+            get { return playRate; }
+            set
+            {
+                playRate = value;
+                Console.WriteLine("Host: play rate " + value);
+            }
+        }
     }
 
     public class MediaExperience
