@@ -1,6 +1,6 @@
 /*
  * Stand-in for the capture card's native graph library (..\System32\AVerGraphAPI.dll). There is
- * no device behind it: it keeps the state the add-in sets and writes each call, with its
+ * no device behind it: it keeps the card's inputs and routes and writes each call, with its
  * arguments, as one line to a log. Settings, from the environment, read when used:
  *   AVERGRAPH_INPUTS       the card's inputs as crossbar connector types, comma separated
  *                          (default 1,2,3: a tuner, a composite and an S-Video input)
@@ -31,13 +31,12 @@ typedef struct { uint32_t vkCode, scanCode, flags, time; uintptr_t extra; } keyb
 typedef struct { int32_t x, y; uint32_t mouseData, flags, time; uintptr_t extra; } mouse_data;
 
 typedef struct {
-    int id, count, running, muted, large;
-    int64_t types[MAX_INPUTS], route[OUTPUT_PINS], window[4];
-    void *hwnd;
+    int id, count;
+    int64_t types[MAX_INPUTS], route[OUTPUT_PINS];
     uint16_t names[MAX_INPUTS][16];
 } graph;
 
-static int graphs, full_screen, width, height;
+static int graphs;
 static hook_proc keyboard_proc, mouse_proc;
 static int keyboard_armed, mouse_armed;
 
@@ -97,8 +96,6 @@ int AVerGraph_Run(graph *g)
     log_call("AVerGraph_Run graph=%d -> %d", id(g), error);
     if (!g)
         return E_POINTER;
-    if (!error)
-        g->running = 1;
     return error;
 }
 
@@ -107,7 +104,6 @@ int AVerGraph_Stop(graph *g)
     log_call("AVerGraph_Stop graph=%d", id(g));
     if (!g)
         return E_POINTER;
-    g->running = 0;
     return 0;
 }
 
@@ -138,7 +134,6 @@ int SetMute(graph *g, int mute)
     log_call("SetMute graph=%d mute=%d", id(g), mute);
     if (!g)
         return E_POINTER;
-    g->muted = mute;
     return 0;
 }
 
@@ -148,11 +143,6 @@ int SetVideoWindow(graph *g, void *hwnd, int64_t left, int64_t top, int64_t w, i
              (long long)left, (long long)top, (long long)w, (long long)h);
     if (!g)
         return E_POINTER;
-    g->hwnd = hwnd;
-    g->window[0] = left;
-    g->window[1] = top;
-    g->window[2] = w;
-    g->window[3] = h;
     return 0;
 }
 
@@ -191,7 +181,6 @@ int SetViewPart(graph *g, int large)
     log_call("SetViewPart graph=%d large=%d", id(g), large);
     if (!g)
         return E_POINTER;
-    g->large = large;
     return 0;
 }
 
@@ -221,22 +210,18 @@ int AVerGetDevPath(graph *g, uint16_t **path)
 int RestoreWMCPosition(graph *g)
 {
     log_call("RestoreWMCPosition graph=%d", id(g));
-    full_screen = 0;
     return 0;
 }
 
 int AVerSetResolution(graph *g, int w, int h)
 {
     log_call("AVerSetResolution graph=%d %dx%d", id(g), w, h);
-    width = w;
-    height = h;
     return 0;
 }
 
 int AVerSetFullScreen(graph *g, int on)
 {
     log_call("AVerSetFullScreen graph=%d on=%d", id(g), on);
-    full_screen = on;
     return 0;
 }
 
