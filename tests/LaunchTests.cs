@@ -77,6 +77,20 @@ public class LaunchTests : AddInTest
         Assert.Equal(goesOn ? DefaultPage : null, Root.s_session.CurrentPage);
     }
 
+    [Fact]
+    public void AScheduleThatCannotBeReadAtTheFirstQueryDoesNotStopTheLaunch()
+    {
+        // A broken entry in the host's schedule makes every query throw, and no query has
+        // answered before.
+        EventSchedule.Events.Add(null);
+        typeof(Root).Assembly.GetType("GarriRix.MediaCenter").GetField("myScheduleEvents", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+        Launch();
+
+        Assert.DoesNotContain("Host dialog", Host);
+        Assert.Equal(DefaultPage, Root.s_session.CurrentPage);
+    }
+
     [Theory]
     [InlineData("AVERGRAPH_BUILD_ERROR", "-103", "Current used card is not DorteRo TV Tuner Card")]
     [InlineData("AVERGRAPH_BUILD_ERROR", "-101", "Can't find DorteRo Snapshot filter")]

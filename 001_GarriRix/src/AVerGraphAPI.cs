@@ -257,6 +257,7 @@ namespace GarriRix
                         case (int)Keys.Escape:
                             //close
                             Root.averGraphAPI.SetFullScreen(false);
+                            Root.m_bEnterFullScreen = false;
                             break;
                         default:
                             break;

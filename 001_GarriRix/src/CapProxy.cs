@@ -133,6 +133,7 @@ namespace GarriRix {
 			got_cid_idx 	= 0;
 
 			int got_device_cnt = 0;
+			int got_716x_idx = 0;
 			// Two 716x entries stop the loop on the second one. Any other DorteRo name stops it
 			// on the first match.
 			foreach (Filter f in filters.VideoInputDevices) {
@@ -142,6 +143,7 @@ namespace GarriRix {
 					got_device_cnt++;
 					if (got_device_cnt >= 2)
 						break;
+					got_716x_idx = got_aver_idx;
 				}
 				else if (f.Name.Contains("DorteRo")) {
 					got_aver = true;
@@ -150,9 +152,9 @@ namespace GarriRix {
 				}
 				got_aver_idx++;
 			}
-			// A single 716x match lets the loop count past it, so the index steps back by one.
+			// A single 716x match lets the loop count past it, so the index goes back to that match.
 			if ((got_device_cnt == 1) && (got_aver_idx > 0))
-				got_aver_idx--;
+				got_aver_idx = got_716x_idx;
 
 			if (!got_aver)
 				return -1;
@@ -186,7 +188,7 @@ namespace GarriRix {
 			minicap.VideoSource = minicap.VideoSources[cur_video_src_idx];
 
 			myGarriRixView = new View.Sticker();
-			// View errors with any other message are swallowed, and setup still returns normally.
+			// View errors with any other message are rethrown as they are.
 			try {
 				myGarriRixView.GarriRix_View(cur_video_src_idx, vmc_wide, got_aver_idx, (int)tvcid);
 			}
@@ -197,6 +199,8 @@ namespace GarriRix {
 					throw new ArgumentException("Initialize() invoke GarriRix_View(): Tuner signal is not present.");
 				else if (e.Message.Contains("Set VideoStandard Error"))
 					throw new ArgumentException("createGraph: Set VideoStandard Error.");
+				else
+					throw;
 			}
 			// Returns -1 on failure, else the starting input. 100 is added if shell playback was
 			// paused, so input 2 gives 102.

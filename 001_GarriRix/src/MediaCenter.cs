@@ -46,7 +46,7 @@ namespace GarriRix
                 myScheduleEvents = myScheduler.GetScheduleEvents(DateTime.Now.Subtract(new TimeSpan(24, 0, 0)).ToUniversalTime(), DateTime.Now.AddDays(1).ToUniversalTime(), ScheduleEventStates.Miss);
             }
             catch (Exception e) { }
-            return (myScheduleEvents.Count > 0);
+            return (myScheduleEvents != null && myScheduleEvents.Count > 0);
         }
 
         static public ICollection<ScheduleEvent> GetSchedule(DateTime begin, DateTime end)
@@ -136,7 +136,7 @@ namespace GarriRix
                         }
 
                         // Failure is reported only when playback still runs on the last pass.
-                        if (j == (loopTime-1))
+                        if (j == (loopTime-1) && Root.myExperience.Transport.PlayState != PlayState.Undefined)
                         {
                             Root.myMCEnv.Dialog("Can't stop Live TV, please stop it before entering Gaming plug in.", "Warning", DialogButtons.Cancel, 10, true);
                             Root.exitPlugIn();
@@ -178,6 +178,9 @@ namespace GarriRix
                     if (process.Start())
                     {
                         int id = process.Id;
+                        // The output is read while the process runs, so a full pipe does not hold
+                        // it up, and all of it is kept.
+                        System.Threading.Tasks.Task<string> reading = process.StandardOutput.ReadToEndAsync();
                         // 0 waits without limit, and -1 returns "" at once, leaving the process
                         // running. Other values wait that many milliseconds.
                         if (milliseconds == 0)
@@ -196,14 +199,7 @@ namespace GarriRix
                         catch (Exception e)
                         {}
 
-                        // Only one read of up to 4048 characters is taken, so longer output is cut
-                        // off.
-                        System.Char[] chReadBuffer = new char[4048];
-                        int bytesRead = process.StandardOutput.Read(chReadBuffer, 0, chReadBuffer.Length);
-                        if (bytesRead > 0)
-                        {
-                            output = new string(chReadBuffer, 0, bytesRead);
-                        }
+                        output = reading.Result;
                     }
                 }
                 catch (Exception e)

@@ -19,16 +19,15 @@ namespace GarriRix
 
             try
             {
-                // The key is opened for writing, so a key the caller can only read yields "". A
-                // missing value makes ToString throw, which also yields "".
-                RegistryKey reg = rootCategory.OpenSubKey(path, true);
+                // The key is opened for reading only. A missing value yields "".
+                RegistryKey reg = rootCategory.OpenSubKey(path, false);
 
                 if (reg == null)
                 {
                     return "";
                 }
 
-                result = reg.GetValue(keyName).ToString();
+                result = Convert.ToString(reg.GetValue(keyName));
                 reg.Close();
             }
             catch (Exception ex)

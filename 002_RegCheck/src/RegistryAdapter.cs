@@ -12,8 +12,8 @@ namespace RegCheck
 			string result = "";
 			try
 			{
-				// Opened for writing, so missing write rights also yield an empty result.
-				RegistryKey key = rootCategory.OpenSubKey(path, true);
+				// Opened for reading only: reading a value needs no write rights.
+				RegistryKey key = rootCategory.OpenSubKey(path, false);
 				if(key==null)
 				{
 					return "";

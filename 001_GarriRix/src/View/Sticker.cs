@@ -263,6 +263,7 @@ namespace GarriRix.View {
                     filters = new GarriRix.Dsx.Filters();
                 }
                 catch ( Exception ) {
+                    garririx_view_initializing = false;
                     return -2;
                 }
             }
@@ -276,8 +277,9 @@ namespace GarriRix.View {
                                               pvWHandle );
                 }
                 catch ( Exception e ) {
+                    garririx_view_initializing = false;
                     // Only these three message texts become ArgumentException. Any other failure
-                    // is swallowed here.
+                    // is rethrown as it is.
                     if ( e.Message.Contains( "Snapshot" ) ) {
                         throw new ArgumentException(
                             "GarriRix_View: DorteRo Snapshot filter not found." );
@@ -293,6 +295,8 @@ namespace GarriRix.View {
                         throw new ArgumentException(
                             "createGraph: Set VideoStandard Error." );
                     }
+                    else
+                        throw;
                 }
             }
 
@@ -357,6 +361,8 @@ namespace GarriRix.View {
         protected override void Dispose( bool disposing ) {
             if ( disposing && components != null )
                 components.Dispose();
+            if ( disposing && rect_timer != null )
+                rect_timer.Dispose();
             base.Dispose( disposing );
         }
 

@@ -195,6 +195,7 @@ namespace GarriRix
                 ui_timer.Tick -= new EventHandler(UiTimerEventHandler);
                 ui_timer.Dispose();
             }
+            SystemEvents.PowerModeChanged -= new PowerModeChangedEventHandler(SystemEvents_PowerModeChanged);
 
             if (averGraphAPI != null)
             {
@@ -480,7 +481,7 @@ namespace GarriRix
                         double fVer = 5.0;
                         try
                         {
-                            fVer = double.Parse(o.ToString());
+                            fVer = double.Parse(o.ToString(), CultureInfo.InvariantCulture);
                         }
                         catch
                         {
