@@ -69,7 +69,7 @@ namespace GarriRix {
 		private static ioRECT myRectBound;
 
 // AVER hardwares ids...
-		private static string[] ValnoNoNames = {
+		private static string[] TVCardIdNames = {
 				"Nocard",
 				"M116/755/785",
 				"A16D",
@@ -83,8 +83,8 @@ namespace GarriRix {
 				"DorteRo M780 PCIe Audio/Video Capture 1",
 				"DorteRo TV Tuner Card"
 		};
-		private static ValnoNo tvcid = ValnoNo.Nocard;
-		private static string tvcidname = ValnoNoNames[(int)ValnoNo.Nocard];
+		private static TVCardId tvcid = TVCardId.Nocard;
+		private static string tvcidname = TVCardIdNames[(int)TVCardId.Nocard];
 		private static string tvvdname = AVerVideoDeviceNames[0];
 		private static bool got_aver = false;
 		private static int got_aver_idx = 0;
@@ -167,14 +167,14 @@ namespace GarriRix {
 				else
 					break;
 			}
-			if (got_cid_idx == (int)ValnoNo.Cnt) {
-				got_cid_idx = (int)ValnoNo.Cnt - 1;
-				tvcid = (ValnoNo)got_cid_idx;
+			if (got_cid_idx == (int)TVCardId.Cnt) {
+				got_cid_idx = (int)TVCardId.Cnt - 1;
+				tvcid = (TVCardId)got_cid_idx;
 				tvcidname = "";
 			}
 			else {
-				tvcid = (ValnoNo)got_cid_idx;
-				tvcidname = ValnoNoNames[(int)tvcid];
+				tvcid = (TVCardId)got_cid_idx;
+				tvcidname = TVCardIdNames[(int)tvcid];
 			}
 
 			minicap = new MiniCap(filters.VideoInputDevices[got_aver_idx], null);

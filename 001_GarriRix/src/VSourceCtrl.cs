@@ -10,7 +10,7 @@ namespace GarriRix
         NoSignal
     }
 
-    enum ValnoNo { Nocard = 0, M116, A16D, M780, WelbeNo, Cnt };
+    enum TVCardId { Nocard = 0, M116, A16D, M780, WelbeNo, Cnt };
 
     enum VideoSize
     {

@@ -7,5 +7,5 @@ namespace GarriRix.View {
 	/// <summary>
 	/// The order must match both name tables in CapProxy. Cnt also serves as the not-found value.
 	/// </summary>
-	internal enum ValnoNo { Nocard = 0, M116, A16D, M780, AVerCard, Cnt };
+	internal enum TVCardId { Nocard = 0, M116, A16D, M780, AVerCard, Cnt };
 }

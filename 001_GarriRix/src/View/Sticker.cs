@@ -109,7 +109,7 @@ namespace GarriRix.View {
         public GarriRix.Dsx.Cap myCap;
         private GarriRix.Dsx.Filters filters;
 
-        private ValnoNo cur_tvcid;
+        private TVCardId cur_tvcid;
 
         private int view_it = -1; // -1 = not initialized
         private int view_size;
@@ -220,7 +220,7 @@ namespace GarriRix.View {
             garririx_view_initializing = true;
             vmc_TV_signal_routed_to = src;
             mce_is_wide = iswide;
-            cur_tvcid = (ValnoNo)tvcid;
+            cur_tvcid = (TVCardId)tvcid;
 
             if ( !form_ready ) {
                 InitializeComponent();
@@ -422,7 +422,7 @@ namespace GarriRix.View {
                             // input 0 uses audio 0, inputs 1-2 use audio 1, and inputs 3-4 use
                             // audio 2. Other indexes and other models keep the current audio
                             // input.
-                            if ( cur_tvcid == ValnoNo.M116 ) {
+                            if ( cur_tvcid == TVCardId.M116 ) {
                                 switch ( value ) {
                                     case 0: // AV
                                         myCap.AudioSource = myCap.AudioSources[ 0 ];
@@ -438,7 +438,7 @@ namespace GarriRix.View {
                                 }
                             }
                             else
-                            if ( cur_tvcid == ValnoNo.A16D ) {
+                            if ( cur_tvcid == TVCardId.A16D ) {
                                 switch ( value ) {
                                     case 0: // AV
                                         myCap.AudioSource = myCap.AudioSources[ 0 ];
@@ -495,7 +495,7 @@ namespace GarriRix.View {
                         if ( myCap != null ) {
                             myCap.VideoSource = myCap.VideoSources[
                                                           value - 100 ];
-                            if ( cur_tvcid == ValnoNo.M116 ) {
+                            if ( cur_tvcid == TVCardId.M116 ) {
                                 switch ( value - 100 ) {
                                     case 0: // AV
                                         myCap.AudioSource = myCap.AudioSources[ 0 ];
@@ -511,7 +511,7 @@ namespace GarriRix.View {
                                 }
                             }
                             else
-                            if ( cur_tvcid == ValnoNo.A16D ) {
+                            if ( cur_tvcid == TVCardId.A16D ) {
                                 switch ( value - 100 ) {
                                     case 0: // AV
                                         myCap.AudioSource = myCap.AudioSources[ 0 ];
@@ -557,7 +557,7 @@ namespace GarriRix.View {
                         if ( myCap != null ) {
                             myCap.VideoSource = myCap.VideoSources[
                                                           value - 200 ];
-                            if ( cur_tvcid == ValnoNo.M116 ) {
+                            if ( cur_tvcid == TVCardId.M116 ) {
                                 switch ( value - 200 ) {
                                     case 0: // AV
                                         myCap.AudioSource = myCap.AudioSources[ 0 ];
@@ -573,7 +573,7 @@ namespace GarriRix.View {
                                 }
                             }
                             else
-                            if ( cur_tvcid == ValnoNo.A16D ) {
+                            if ( cur_tvcid == TVCardId.A16D ) {
                                 switch ( value - 200 ) {
                                     case 0: // AV
                                         myCap.AudioSource = myCap.AudioSources[ 0 ];

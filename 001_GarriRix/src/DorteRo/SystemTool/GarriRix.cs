@@ -576,7 +576,7 @@ namespace GarriRix
         private Boolean vmc_was_playing = false;
         private Boolean vmc_was_fullscreen = false;
         private int cur_video_src_cnt = 0;
-        ValnoNo cur_tvcid;
+        TVCardId cur_tvcid;
         public static Boolean m_bEnterFullScreen = false;
         private static EmptyForm checkRuningForm = null;
 
