@@ -106,10 +106,10 @@ namespace GarriRix
                     return;
                 // Searches only the focused category, so MainMenuChosen must have set
                 // FocusCategory first.
-                int temp = GetChosen(value, SourceStringArray[FocusCategory]);
-                if (temp != -1)
+                int chosen = GetChosen(value, SourceStringArray[FocusCategory]);
+                if (chosen != -1)
                 {
-                    XBarIndex = (int)SourceIndexArray[FocusCategory][temp];
+                    XBarIndex = (int)SourceIndexArray[FocusCategory][chosen];
                     FirePropertyChanged("MainMenuOKChosenIndex");
                 }
             }
@@ -177,14 +177,14 @@ namespace GarriRix
                 {
                     SourceStringArray[i].Clear();
                 }
-                long value;
-                string name, name2;
+                long sourceType;
+                string name, showName;
                 // Starts at 1, so source 0 is never offered and never becomes the default
                 // XBarIndex.
                 for (int i = 1; i < sourceCout; i++)
                 {
-                    Root.averGraphAPI.getVideoSourceName(i, out value);
-                    name = XBarInfo.getTypeName((CrossbarSourceType)value);
+                    Root.averGraphAPI.getVideoSourceName(i, out sourceType);
+                    name = XBarInfo.getTypeName((CrossbarSourceType)sourceType);
                     // The first composite input becomes the default only while XBarIndex is still
                     // 0.
                     if (name.ToUpper().Contains("COMPOSITE") && XBarIndex == 0)
@@ -195,8 +195,8 @@ namespace GarriRix
                     // label.
                     if (name.ToUpper().Contains("YRYBY"))
                     {
-                        name2 = "Y-Pb-Pr";
-                        SourceStringArray[1].Add(name2);
+                        showName = "Y-Pb-Pr";
+                        SourceStringArray[1].Add(showName);
                         SourceIndexArray[1].Add(i);
                         continue;
                     }
@@ -206,8 +206,8 @@ namespace GarriRix
                         {
                             // Numbering counts entries already in the slot. For example, a Y-Pb-Pr
                             // entry followed by an S-Video input gives "S-Video 2".
-                            name2 = SourceCategoryShowString[j] + " " + (SourceStringArray[j].Count + 1);
-                            SourceStringArray[j].Add(name2);
+                            showName = SourceCategoryShowString[j] + " " + (SourceStringArray[j].Count + 1);
+                            SourceStringArray[j].Add(showName);
                             SourceIndexArray[j].Add(i);
                             break;
                         }

@@ -113,12 +113,12 @@ namespace GarriRix
                 // A retry after a failed build starts from an empty list.
                 SourcesArray.Clear();
                 int tuner = 0, composite = 0, component = 0, svideo = 0;
-                string name, name2;
-                long value;
+                string name, showName;
+                long sourceType;
                 for (int i = 0; i < sourceCout; i++)
                 {
-                    Root.averGraphAPI.getVideoSourceName(i, out value);
-                    name = getTypeName((CrossbarSourceType)value);
+                    Root.averGraphAPI.getVideoSourceName(i, out sourceType);
+                    name = getTypeName((CrossbarSourceType)sourceType);
 
                     if (name.ToUpper().Contains("TUNER"))
                         tuner++;
@@ -135,43 +135,43 @@ namespace GarriRix
                 int ntuner = 0, ncomposite = 0, ncomponent = 0, nsvideo = 0;
                 for (int i = 0; i < sourceCout; i++)
                 {
-                    Root.averGraphAPI.getVideoSourceName(i, out value);
-                    name = getTypeName((CrossbarSourceType)value);
+                    Root.averGraphAPI.getVideoSourceName(i, out sourceType);
+                    name = getTypeName((CrossbarSourceType)sourceType);
                     if (name.ToUpper().Contains("TUNER"))
                     {
                         ntuner++;
                         if (tuner > 1)
-                            name2 = "TV Signal " + ntuner;
+                            showName = "TV Signal " + ntuner;
                         else
-                            name2 = "TV Signal";
+                            showName = "TV Signal";
                     }
                     else if (name.ToUpper().Contains("COMPOSITE"))
                     {
                         ncomposite++;
                         if (composite > 1)
-                            name2 = "Composite Video " + ncomposite;
+                            showName = "Composite Video " + ncomposite;
                         else
-                            name2 = "Composite Video";
+                            showName = "Composite Video";
                     }
                     else if (name.ToUpper().Contains("YRYBY"))
                     {
                         ncomponent++;
                         if (component > 1)
-                            name2 = "Y-Pb-Pr " + ncomponent;
+                            showName = "Y-Pb-Pr " + ncomponent;
                         else
-                            name2 = "Y-Pb-Pr";
+                            showName = "Y-Pb-Pr";
                     }
                     else if (name.ToUpper().Contains("S-VIDEO"))
                     {
                         nsvideo++;
                         if (svideo > 1)
-                            name2 = "S-Video " + nsvideo;
+                            showName = "S-Video " + nsvideo;
                         else
-                            name2 = "S-Video";
+                            showName = "S-Video";
                     }
                     else
                         continue;
-                    SourcesArray.Add(name2);
+                    SourcesArray.Add(showName);
 
                 }
                 // Set only after both passes finish. An exception is swallowed and leaves the list

@@ -321,8 +321,8 @@ namespace GarriRix
                 int num = averGraphAPI.getVideoSourceCount();
                 for (int i = 0; i < num; i++)
                 {
-                    long circuitNumber;
-                    averGraphAPI.getVideoSourceName(i, out circuitNumber);
+                    long sourceType;
+                    averGraphAPI.getVideoSourceName(i, out sourceType);
                 }
                 ProcessSpecialCase();
                 averGraphAPI.setRoutePin(0, currentVideoSource, true);
