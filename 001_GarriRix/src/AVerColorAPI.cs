@@ -89,8 +89,7 @@ namespace GarriRix
             }
             // PtrToStringUni reads UTF-16 up to the terminator and gives null when name is
             // IntPtr.Zero.
-            string friendName = Marshal.PtrToStringUni(name);
-            return friendName;
+            return Marshal.PtrToStringUni(name);
         }
     }
 }

@@ -153,7 +153,7 @@ namespace GarriRix
 
             // The enum values are the standard Windows mouse message ids, for example 0x0201 for
             // WM_LBUTTONDOWN. Any other id matches no case and is ignored.
-            mouseEvent = (MouseEvents)((int)wparam.ToUInt32());
+            mouseEvent = (MouseEvents)wparam.ToUInt32();
 
             switch (mouseEvent)
             {
@@ -230,7 +230,7 @@ namespace GarriRix
             int ch;
             // The values are the Windows keyboard message ids. Only KeyUp is acted on, so a key
             // held down triggers once rather than on every auto-repeated KeyDown.
-            KeyboardEvents keyboardEvent = (KeyboardEvents)((int)wparam.ToUInt32());
+            KeyboardEvents keyboardEvent = (KeyboardEvents)wparam.ToUInt32();
 
             switch (keyboardEvent)
             {
@@ -419,8 +419,7 @@ namespace GarriRix
             if (0 != hr)
                 ProcessException(hr);
             // Marshal.PtrToStringUni returns null when the library leaves the pointer at zero.
-            string result = Marshal.PtrToStringUni(pSourceName);
-            return result;
+            return Marshal.PtrToStringUni(pSourceName);
         }
         /// <summary>
         /// Gets the number of video sources.
@@ -462,8 +461,7 @@ namespace GarriRix
             int hr = GetFriendlyName(obj, out friendlyName);
             if (0 != hr)
                 ProcessException(hr);
-            string result = Marshal.PtrToStringUni(friendlyName);
-            return result;
+            return Marshal.PtrToStringUni(friendlyName);
         }
         /// <summary>
         /// Gets the dev path.
@@ -474,8 +472,7 @@ namespace GarriRix
             int hr = GetDevPath(obj, out devPath);
             if (0 != hr)
                 ProcessException(hr);
-            string result = Marshal.PtrToStringUni(devPath);
-            return result;
+            return Marshal.PtrToStringUni(devPath);
         }
         /// <summary>
         /// Sets the resolution.

@@ -239,7 +239,6 @@ namespace GarriRix {
 		public static bool ViewPause {
 			get { return myGarriRixView.ViewPaused; }
 			set {
-				bool apause = true;
 				if (value == myGarriRixView.ViewPaused)
 					return;
 
@@ -257,7 +256,7 @@ namespace GarriRix {
 					}
 					cur_video_src_idx = video_src_idx_paused;
 				}
-				else if (value == apause) {
+				else if (value) {
 					video_src_idx_paused = cur_video_src_idx;
 					// A negative code marks pause. View size 1 gives -201.
 					myGarriRixView.ViewIt = -myGarriRixView.ViewSize - 200;

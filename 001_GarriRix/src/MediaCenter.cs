@@ -177,7 +177,6 @@ namespace GarriRix
                 {
                     if (process.Start())
                     {
-                        int id = process.Id;
                         // The output is read while the process runs, so a full pipe does not hold
                         // it up, and all of it is kept.
                         System.Threading.Tasks.Task<string> reading = process.StandardOutput.ReadToEndAsync();

@@ -219,8 +219,7 @@ namespace GarriRix
             Root.host = host;        // Save for later use
             s_session = new HistoryOrientedPageSession();
 
-            IntPtr prePWND = IntPtr.Zero;
-            prePWND = FindWindow(null, "Gaming Plug-IN");
+            IntPtr prePWND = FindWindow(null, "Gaming Plug-IN");
             if (!IntPtr.Zero.Equals(prePWND))
             {
                 re_enter = true;
@@ -629,10 +628,6 @@ namespace GarriRix
                     }
                 }
                 MediaCenter.stopMediaCenter();
-                TimeSpan span = TimeSpan.FromDays(1);
-                DateTime now = System.DateTime.Now;
-                now.Subtract(span);
-                now.AddDays(1);
                 try
                 {
                     myScheduleEvents = MediaCenter.GetSchedule(System.DateTime.Now.Subtract(new TimeSpan(0, 0, 60)), System.DateTime.Now.AddSeconds(60));
