@@ -11,8 +11,7 @@ namespace GarriRix
     public class AVerGraphAPI
     {
         /// <summary>
-        /// The hook imports below load from this path, while the graph imports above repeat it as a
-        /// literal. Keep both equal so every entry point comes from the same library.
+        /// The card's graph library, which every import below loads from.
         /// </summary>
         const string path = @"..\System32\AVerGraphAPI.dll";
 
@@ -21,39 +20,39 @@ namespace GarriRix
         const int AVERGRAPH_E_VIDEOSTANDARD = -102;
         const int ERROR_DEVICE_NOT_READY = -104;
         const int AVERGRAPH_E_POINT = -255;
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "BuildATVGraph", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "BuildATVGraph", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static extern int BuildATVGraph(out IntPtr pGraph);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "AVerGraph_Run", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "AVerGraph_Run", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static extern int AVerGraph_Run(IntPtr pGraph);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "AVerGraph_Stop", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "AVerGraph_Stop", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static extern int AVerGraph_Stop(IntPtr pGraph);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "SetRoutePin", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "SetRoutePin", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static extern int SetRoutePin(IntPtr pGraph, int lOutputPin, int lInputPinIndexOut, [MarshalAs(UnmanagedType.Bool)] bool bLinkRelated);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "GetRoutePin", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "GetRoutePin", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static extern int GetRoutePin(IntPtr pGraph, Int64 lOutputPin, out Int64 lpInputPinIndexOut);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "SetMute", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "SetMute", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static extern int SetMute(IntPtr pGraph, [MarshalAs(UnmanagedType.Bool)] bool bMute);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "SetVideoWindow", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "SetVideoWindow", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static extern int SetVideoWindow(IntPtr pGraph, IntPtr hwndMain, Int64 Left, Int64 Top, Int64 Width, Int64 Height);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "Destroy", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "Destroy", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static extern int Destroy(IntPtr pGraph);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "GetVideoSourceCount", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "GetVideoSourceCount", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static extern int GetVideoSourceCount(IntPtr pGraph, out int pCount);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "GetVideoSourceName", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "GetVideoSourceName", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static public extern int GetVideoSourceName(IntPtr pGraph, int videoSourceIndex, out IntPtr pSourceName, out Int64 pType);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "SetViewPart", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "SetViewPart", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static public extern int SetViewPart(IntPtr pGraph, [MarshalAs(UnmanagedType.Bool)] bool bLarge);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "GetWindowSize", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "GetWindowSize", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static public extern int GetWindowSize(out int width, out int height);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "AVerGetFriendlyName", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "AVerGetFriendlyName", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static public extern int GetFriendlyName(IntPtr pObj, out IntPtr friendlyName);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "AVerGetDevPath", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "AVerGetDevPath", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static public extern int GetDevPath(IntPtr pObj, out IntPtr devPath);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "RestoreWMCPosition", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "RestoreWMCPosition", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static public extern int RestoreWMCPosition(IntPtr pObj);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "AVerSetResolution", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "AVerSetResolution", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static public extern int AVerSetResolution(IntPtr pObj, int width, int height);
-        [DllImport(@"..\System32\AVerGraphAPI.dll", EntryPoint = "AVerSetFullScreen", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(path, EntryPoint = "AVerSetFullScreen", ExactSpelling = true, CallingConvention = CallingConvention.Cdecl)]
         static public extern int AVerSetFullScreen(IntPtr pObj, [MarshalAs(UnmanagedType.Bool)] bool bFullScreen);
         /// <summary>
         /// installMouseHook

@@ -218,13 +218,13 @@ namespace GarriRix {
 				// The view code adds 200 for mini and 100 for small, so input 3 shown small is
 				// 103.
 				switch (value) {
-					case (int)0/*View.VideoSize.MINI*/:
+					case (int)View.VideoSize.MINI:
 						myGarriRixView.ViewIt = cur_video_src_idx + 200;
 					break;
-					case (int)1/*View.VideoSize.SMALL*/:
+					case (int)View.VideoSize.SMALL:
 						myGarriRixView.ViewIt = cur_video_src_idx + 100;
 					break;
-					case (int)2/*View.VideoSize.LARGE*/:
+					case (int)View.VideoSize.LARGE:
 						myGarriRixView.ViewIt = cur_video_src_idx;
 					break;
 				}
@@ -244,13 +244,13 @@ namespace GarriRix {
 
 				if (value == false/*UnPause it*/) {
 					switch (myGarriRixView.ViewSizePaused) {
-						case (int)0/*View.VideoSize.MINI*/:
+						case (int)View.VideoSize.MINI:
 							myGarriRixView.ViewIt = video_src_idx_paused + 200;
 						break;
-						case (int)1/*View.VideoSize.SMALL*/:
+						case (int)View.VideoSize.SMALL:
 							myGarriRixView.ViewIt = video_src_idx_paused + 100;
 						break;
-						case (int)2/*View.VideoSize.LARGE*/:
+						case (int)View.VideoSize.LARGE:
 							myGarriRixView.ViewIt = video_src_idx_paused;
 						break;
 					}

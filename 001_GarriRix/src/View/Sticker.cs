@@ -656,7 +656,7 @@ namespace GarriRix.View {
                     // Negative X and Y place the restored window's left, right and top edges
                     // outside the screen, 28 pixels above the top and X_delta past each side. The
                     // extra 18 (wide) or 4 (normal) pixels extend the bottom.
-                    SetWindowPos( vmcRenderWHandle, (System.IntPtr)0,
+                    SetWindowPos( vmcRenderWHandle, (IntPtr)HWND_TOP,
                                   -X_delta, -28, w, h+28+18, 0 );
                 }
                 else {
@@ -664,7 +664,7 @@ namespace GarriRix.View {
                     w = vmcRectBoundBackup.right -
                         vmcRectBoundBackup.left + X_delta*2;
                     h = (int)( (double)w / vmcRectBoundOrigRatio );
-                    SetWindowPos( vmcRenderWHandle, (System.IntPtr)0,
+                    SetWindowPos( vmcRenderWHandle, (IntPtr)HWND_TOP,
                                   -X_delta, -28, w, h+28+4, 0 );
                 }
 
@@ -700,7 +700,7 @@ namespace GarriRix.View {
                         if ( alt_full_scrn ) {
                             alt_full_scrn = false;
                             SetWindowPos(
-                                  vmcRenderWHandle, (System.IntPtr)0,
+                                  vmcRenderWHandle, (IntPtr)HWND_TOP,
                                   vmcRectBoundOrig.left,
                                   vmcRectBoundOrig.top,
                                   vmcRectBoundOrig.right -
@@ -724,7 +724,7 @@ namespace GarriRix.View {
                     if ( alt_full_scrn ) {
                         alt_full_scrn = false;
                         SetWindowPos(
-                              vmcRenderWHandle, (System.IntPtr)0,
+                              vmcRenderWHandle, (IntPtr)HWND_TOP,
                               vmcRectBoundOrig.left, vmcRectBoundOrig.top,
                               vmcRectBoundOrig.right -
                               vmcRectBoundOrig.left,
@@ -747,7 +747,7 @@ namespace GarriRix.View {
                     if ( alt_full_scrn ) {
                         alt_full_scrn = false;
                         SetWindowPos(
-                              vmcRenderWHandle, (System.IntPtr)0,
+                              vmcRenderWHandle, (IntPtr)HWND_TOP,
                               vmcRectBoundOrig.left, vmcRectBoundOrig.top,
                               vmcRectBoundOrig.right -
                               vmcRectBoundOrig.left,
